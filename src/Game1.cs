@@ -381,7 +381,8 @@ namespace PickupTheCrew
 			IsNewHighScore = false;
 
 			// The surplus sharks added by level-ups are removed from the front, leaving
-			// initialSharkCount. Shark.MovementSpeed is not reset here.
+			// initialSharkCount, and the level-ups' speed increments are undone.
+			Shark.MovementSpeed = Shark.StartMovementSpeed;
 			if (SharkCount > initialSharkCount)
 			{
 				SharkObjects.RemoveRange(0, SharkCount - initialSharkCount); // Remove additional Sharks

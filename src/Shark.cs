@@ -10,8 +10,8 @@ namespace PickupTheCrew
     public class Shark : Sprite
     {
         /// <summary>
-        /// Shared by every shark: Reset and loading a saved shark both overwrite it for all of
-        /// them, and MovementSpeedIncrement is meant to be added to it between levels.
+        /// Shared by every shark: HardReset and loading a saved shark both overwrite it for all of
+        /// them, and MovementSpeedIncrement is added to it between levels.
         /// </summary>
         public static float StartMovementSpeed = 0.04f;
         public static float MovementSpeed = StartMovementSpeed;
@@ -63,9 +63,6 @@ namespace PickupTheCrew
         public override void Reset(PickupTheCrew  game)
         {
             base.Reset(game);
-            // Resetting any shark puts the shared speed back to the start value, undoing level
-            // increments.
-            Shark.MovementSpeed = Shark.StartMovementSpeed;
             //Random our position. Make sure the shark's position is "open water"; not too close to the boat's spawn point.
             do
             {

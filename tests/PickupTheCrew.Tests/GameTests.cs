@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 using Game = PickupTheCrew.PickupTheCrew;
 
@@ -14,6 +16,7 @@ namespace PickupTheCrew.Tests
     /// </summary>
     public abstract class GameTest : IDisposable
     {
+        protected static readonly GameTime Frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
         protected Game game;
 
         protected GameTest()
@@ -47,6 +50,28 @@ namespace PickupTheCrew.Tests
             Assert.Equal(3, game.SharkObjects.Count);
             Assert.Equal(Enum.GetValues<CrewMemberColour>(), game.CrewMemberObjects.Select(member => member.Type).OrderBy(type => type));
             Assert.Equal("Started New Session", game.DisplayMessage);
+        }
+    }
+
+    public class LevelUpTests : GameTest
+    {
+        [Fact]
+        public void RescuingEveryoneLevelsUpWithFasterSharksUntilHardReset()
+        {
+            game.State = GameState.Playing;
+            foreach (var member in game.CrewMemberObjects) member.Position = game.PlayerObject.Position;
+
+            PlayStates.UpdateStatePlaying(game, Frame, new KeyboardState());
+
+            Assert.Equal(GameState.LevelUp, game.State);
+            Assert.Equal(2, game.Level);
+            Assert.Equal(6 * 10 + 50 * 2, game.Score);
+            Assert.Equal(4, game.SharkObjects.Count);
+            Assert.Equal(Shark.StartMovementSpeed + Shark.MovementSpeedIncrement, Shark.MovementSpeed);
+            Assert.All(game.CrewMemberObjects, member => Assert.Equal(CrewMemberState.AwaitingRescue, member.State));
+
+            game.HardReset();
+            Assert.Equal(Shark.StartMovementSpeed, Shark.MovementSpeed);
         }
     }
 }
