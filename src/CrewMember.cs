@@ -145,6 +145,8 @@ namespace PickupTheCrew
 			Dictionary<string, string> attributes = Utilities.DecodeSaveString(source.ReadLine());
 
 			State = (CrewMemberState)Enum.Parse(typeof(CrewMemberState), attributes["currentState"]);
+			// Save keeps no Type of its own; the texture carries the colour's name.
+			Type = (CrewMemberColour)Enum.Parse(typeof(CrewMemberColour), Texture.Name);
 		}
 	}
 }
