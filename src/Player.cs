@@ -153,9 +153,7 @@ namespace PickupTheCrew
 			facingAngle = float.Parse(attributes["facingAngle"]);
 			turningSpeed = float.Parse(attributes["turningSpeed"]);
 			movementSpeed = float.Parse(attributes["movementSpeed"]);
-			// Save writes bool with ToString, which gives "True", so this exact-case test does not
-			// match it.
-			if (attributes["invertedControls"] == "true") invertedControls = true;
+			if (attributes["invertedControls"] == "True") invertedControls = true;
 			else invertedControls = false;
 		}
     }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -72,6 +73,33 @@ namespace PickupTheCrew.Tests
 
             game.HardReset();
             Assert.Equal(Shark.StartMovementSpeed, Shark.MovementSpeed);
+        }
+    }
+
+    public class SaveLoadTests : GameTest
+    {
+        static readonly FieldInfo InvertedControls = typeof(Player).GetField("invertedControls", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        [Fact]
+        public void SavedSessionIsRestoredAtNextStart()
+        {
+            game.State = GameState.Playing;
+            game.Level = 2;
+            game.HighScore = 70;
+            game.CrewMemberObjects[1].Position = game.CrewMemberObjects[4].Position = game.PlayerObject.Position;
+            PlayStates.UpdateStatePlaying(game, Frame, new KeyboardState());
+            InvertedControls.SetValue(game.PlayerObject, true);
+            game.Save(game.SaveFileName);
+
+            using Game loaded = Start();
+
+            Assert.Equal("Loaded session from save file", loaded.DisplayMessage);
+            Assert.Equal(GameState.Playing, loaded.State);
+            Assert.Equal((2, 40, 70), (loaded.Level, loaded.Score, loaded.HighScore));
+            Assert.True((bool)InvertedControls.GetValue(loaded.PlayerObject));
+            Assert.Equal(game.CrewMemberObjects.Select(member => (member.ID, member.Type, member.State, member.targetSprite?.ID)),
+                loaded.CrewMemberObjects.Select(member => (member.ID, member.Type, member.State, member.targetSprite?.ID)));
+            Assert.Equal(game.CrewMemberObjects[4].ID, loaded.LastRescuedCrewMember.ID);
         }
     }
 }
