@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -35,6 +36,27 @@ namespace PickupTheCrew.Tests
             return started;
         }
 
+        /// <summary>
+        /// Holds a key as MonoGame's own platform does: in the list that Keyboard.GetState reads.
+        /// </summary>
+        protected static void Holding(Keys key, Action action)
+        {
+            var keys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            keys.Add(key);
+            try { action(); }
+            finally { keys.Clear(); }
+        }
+
+        /// <summary>
+        /// Puts every crew member under the boat while playing, so one update rescues them all.
+        /// </summary>
+        protected void RescueEveryone()
+        {
+            game.State = GameState.Playing;
+            foreach (var member in game.CrewMemberObjects) member.Position = game.PlayerObject.Position;
+            PlayStates.UpdateStatePlaying(game, Frame, new KeyboardState());
+        }
+
         public void Dispose()
         {
             game.Dispose();
@@ -52,6 +74,100 @@ namespace PickupTheCrew.Tests
             Assert.Equal(Enum.GetValues<CrewMemberColour>(), game.CrewMemberObjects.Select(member => member.Type).OrderBy(type => type));
             Assert.Equal("Started New Session", game.DisplayMessage);
         }
+
+        [Fact]
+        public void UpOnTitleStartsFreshGame()
+        {
+            game.Level = 3;
+            game.Score = 90;
+
+            PlayStates.UpdateStateAttract(game, Frame, new KeyboardState(Keys.Up));
+
+            Assert.Equal((GameState.Playing, 1, 0), (game.State, game.Level, game.Score));
+        }
+
+        [Fact]
+        public void RResetsToTitleWithStartingSharks()
+        {
+            RescueEveryone();
+            RescueEveryone();
+            Assert.Equal(5, game.SharkObjects.Count);
+
+            Holding(Keys.R, game.RunOneFrame);
+
+            Assert.Equal((GameState.Attract, 1, 0), (game.State, game.Level, game.Score));
+            Assert.Equal((3, 3), (game.SharkObjects.Count, game.SharkCount));
+        }
+    }
+
+    public class PlayTests : GameTest
+    {
+        [Fact]
+        public void UpMovesBoatAlongItsFacingAndLeftOrRightTurnsIt()
+        {
+            PlayStates.UpdateStateAttract(game, Frame, new KeyboardState(Keys.Up));
+            Player boat = game.PlayerObject;
+            Vector2 start = boat.Position;
+            Action frame = () => boat.Update(Frame, game);
+
+            Holding(Keys.Up, frame);
+            Assert.Equal(start.X, boat.Position.X);
+            Assert.True(boat.Position.Y < start.Y);
+
+            Holding(Keys.Left, frame);
+            start = boat.Position;
+            Holding(Keys.Up, frame);
+            Assert.True(boat.Position.X < start.X);
+
+            Holding(Keys.Right, frame);
+            Holding(Keys.Right, frame);
+            start = boat.Position;
+            Holding(Keys.Up, frame);
+            Assert.True(boat.Position.X > start.X);
+        }
+
+        [Fact]
+        public void TouchingCrewMemberRescuesItToTheEndOfTheChain()
+        {
+            game.State = GameState.Playing;
+            game.Level = 3;
+            CrewMember first = game.CrewMemberObjects[2], second = game.CrewMemberObjects[5];
+
+            first.Position = game.PlayerObject.Position;
+            PlayStates.UpdateStatePlaying(game, Frame, new KeyboardState());
+            second.Position = game.PlayerObject.Position;
+            PlayStates.UpdateStatePlaying(game, Frame, new KeyboardState());
+
+            Assert.Equal(CrewMemberState.Rescued, first.State);
+            Assert.Same(game.PlayerObject, first.targetSprite);
+            Assert.Same(first, second.targetSprite);
+            Assert.Same(second, game.LastRescuedCrewMember);
+            Assert.Equal("Commander Custard Rescued", game.DisplayMessage.Trim());
+            Assert.Equal(2 * 10 * 3, game.Score);
+            Assert.Equal(4, game.CrewMemberObjects.Count(member => member.State == CrewMemberState.AwaitingRescue));
+        }
+
+        [Fact]
+        public void SharkTouchingBoatOrCrewEndsGameKeepingHighScore()
+        {
+            game.State = GameState.Playing;
+            game.HighScore = 20;
+            game.Score = 30;
+            game.SharkObjects[0].Position = game.PlayerObject.Position;
+            PlayStates.UpdateStatePlaying(game, Frame, new KeyboardState());
+
+            Assert.Equal((GameState.GameOver, 30, true), (game.State, game.HighScore, game.IsNewHighScore));
+
+            PlayStates.UpdateStateGameOver(game, Frame, new KeyboardState(Keys.Space));
+            Assert.Equal((GameState.Attract, 0, 30), (game.State, game.Score, game.HighScore));
+
+            game.State = GameState.Playing;
+            game.Score = 10;
+            game.SharkObjects[0].Position = game.CrewMemberObjects[0].Position;
+            PlayStates.UpdateStatePlaying(game, Frame, new KeyboardState());
+
+            Assert.Equal((GameState.GameOver, 30, false), (game.State, game.HighScore, game.IsNewHighScore));
+        }
     }
 
     public class LevelUpTests : GameTest
@@ -59,10 +175,7 @@ namespace PickupTheCrew.Tests
         [Fact]
         public void RescuingEveryoneLevelsUpWithFasterSharksUntilHardReset()
         {
-            game.State = GameState.Playing;
-            foreach (var member in game.CrewMemberObjects) member.Position = game.PlayerObject.Position;
-
-            PlayStates.UpdateStatePlaying(game, Frame, new KeyboardState());
+            RescueEveryone();
 
             Assert.Equal(GameState.LevelUp, game.State);
             Assert.Equal(2, game.Level);
@@ -73,6 +186,18 @@ namespace PickupTheCrew.Tests
 
             game.HardReset();
             Assert.Equal(Shark.StartMovementSpeed, Shark.MovementSpeed);
+        }
+
+        [Fact]
+        public void SpaceStartsTheNextLevel()
+        {
+            RescueEveryone();
+
+            PlayStates.UpdateStateLevelUp(game, Frame, new KeyboardState());
+            Assert.Equal(GameState.LevelUp, game.State);
+
+            PlayStates.UpdateStateLevelUp(game, Frame, new KeyboardState(Keys.Space));
+            Assert.Equal((GameState.Playing, 2), (game.State, game.Level));
         }
     }
 
@@ -100,6 +225,21 @@ namespace PickupTheCrew.Tests
             Assert.Equal(game.CrewMemberObjects.Select(member => (member.ID, member.Type, member.State, member.targetSprite?.ID)),
                 loaded.CrewMemberObjects.Select(member => (member.ID, member.Type, member.State, member.targetSprite?.ID)));
             Assert.Equal(game.CrewMemberObjects[4].ID, loaded.LastRescuedCrewMember.ID);
+        }
+
+        [Fact]
+        public void SaveStringSkipsStarredEntriesAndRejectsEntriesThatAreNotOnePair()
+        {
+            Assert.Equal(new Dictionary<string, string> { { "a", "1" }, { "b", "2" } }, Utilities.DecodeSaveString("a:1|*note|b:2"));
+            Assert.Throws<FormatException>(() => Utilities.DecodeSaveString("a:1|b:2:3"));
+        }
+
+        [Fact]
+        public void StartWithUnknownTypeInSaveFileThrows()
+        {
+            File.WriteAllText(game.SaveFileName, "type:Mystery\n");
+            using Game broken = new Game();
+            Assert.Throws<InvalidDataException>(broken.RunOneFrame);
         }
     }
 }
