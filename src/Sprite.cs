@@ -115,6 +115,7 @@ namespace PickupTheCrew
 			StartPosition = new Vector2(float.Parse(attributes["startx"]), float.Parse(attributes["starty"]));
 			Size = new Vector2(float.Parse(attributes["sizex"]), float.Parse(attributes["sizey"]));
 			Speed = new Vector2(float.Parse(attributes["speedx"]), float.Parse(attributes["speedy"]));
+			UpdateDrawArea();
 		}
     }
 }

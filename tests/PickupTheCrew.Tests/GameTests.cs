@@ -214,16 +214,17 @@ namespace PickupTheCrew.Tests
             game.CrewMemberObjects[1].Position = game.CrewMemberObjects[4].Position = game.PlayerObject.Position;
             PlayStates.UpdateStatePlaying(game, Frame, new KeyboardState());
             InvertedControls.SetValue(game.PlayerObject, true);
+            game.State = GameState.LevelUp;
             game.Save(game.SaveFileName);
 
             using Game loaded = Start();
 
             Assert.Equal("Loaded session from save file", loaded.DisplayMessage);
-            Assert.Equal(GameState.Playing, loaded.State);
+            Assert.Equal(GameState.LevelUp, loaded.State);
             Assert.Equal((2, 40, 70), (loaded.Level, loaded.Score, loaded.HighScore));
             Assert.True((bool)InvertedControls.GetValue(loaded.PlayerObject));
-            Assert.Equal(game.CrewMemberObjects.Select(member => (member.ID, member.Type, member.State, member.targetSprite?.ID)),
-                loaded.CrewMemberObjects.Select(member => (member.ID, member.Type, member.State, member.targetSprite?.ID)));
+            Assert.Equal(game.CrewMemberObjects.Select(member => (member.ID, member.Type, member.State, member.targetSprite?.ID, member.DrawArea)),
+                loaded.CrewMemberObjects.Select(member => (member.ID, member.Type, member.State, member.targetSprite?.ID, member.DrawArea)));
             Assert.Equal(game.CrewMemberObjects[4].ID, loaded.LastRescuedCrewMember.ID);
         }
 
