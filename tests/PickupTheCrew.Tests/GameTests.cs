@@ -48,14 +48,17 @@ namespace PickupTheCrew.Tests
         }
 
         /// <summary>
-        /// Puts every crew member under the boat while playing, so one update rescues them all.
+        /// Puts the crew members under the boat while playing, so one update rescues them in list
+        /// order.
         /// </summary>
-        protected void RescueEveryone()
+        protected void RescueUnderBoat(params CrewMember[] members)
         {
             game.State = GameState.Playing;
-            foreach (var member in game.CrewMemberObjects) member.Position = game.PlayerObject.Position;
+            foreach (var member in members) member.Position = game.PlayerObject.Position;
             PlayStates.UpdateStatePlaying(game, Frame, new KeyboardState());
         }
+
+        protected void RescueEveryone() => RescueUnderBoat(game.CrewMemberObjects.ToArray());
 
         public void Dispose()
         {
@@ -129,14 +132,10 @@ namespace PickupTheCrew.Tests
         [Fact]
         public void TouchingCrewMemberRescuesItToTheEndOfTheChain()
         {
-            game.State = GameState.Playing;
             game.Level = 3;
             CrewMember first = game.CrewMemberObjects[2], second = game.CrewMemberObjects[5];
 
-            first.Position = game.PlayerObject.Position;
-            PlayStates.UpdateStatePlaying(game, Frame, new KeyboardState());
-            second.Position = game.PlayerObject.Position;
-            PlayStates.UpdateStatePlaying(game, Frame, new KeyboardState());
+            RescueUnderBoat(first, second);
 
             Assert.Equal(CrewMemberState.Rescued, first.State);
             Assert.Same(game.PlayerObject, first.targetSprite);
@@ -208,11 +207,9 @@ namespace PickupTheCrew.Tests
         [Fact]
         public void SavedSessionIsRestoredAtNextStart()
         {
-            game.State = GameState.Playing;
             game.Level = 2;
             game.HighScore = 70;
-            game.CrewMemberObjects[1].Position = game.CrewMemberObjects[4].Position = game.PlayerObject.Position;
-            PlayStates.UpdateStatePlaying(game, Frame, new KeyboardState());
+            RescueUnderBoat(game.CrewMemberObjects[1], game.CrewMemberObjects[4]);
             InvertedControls.SetValue(game.PlayerObject, true);
             game.State = GameState.LevelUp;
             game.Save(game.SaveFileName);
