@@ -69,9 +69,9 @@ namespace PickupTheCrew
             { if(char.IsUpper(inString[i]))
                 {
                     inString = inString.Insert(i," ");
-                    // Steps past the inserted space and the capital so the same letter is not
-                    // matched again.
-                    i += 2;
+                    // With the loop's own step, moves past the inserted space and the capital so
+                    // the same letter is not matched again.
+                    i += 1;
                 }
             }
             return inString;
