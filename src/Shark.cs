@@ -49,12 +49,12 @@ namespace PickupTheCrew
         public override void Draw(GameTime gameTime, SpriteBatch spriteBatch)
         {
             Utilities.DrawRectangle (spriteBatch,DrawArea,Color.DarkGray,2);
-            // Square of side detectionDistance (175 px by default) centred on Position, drawn
-            // around the sprite.
+            // Square of side twice detectionDistance (350 px by default) centred on Position,
+            // bounding the chase radius.
             Rectangle detectionRect = new Rectangle ();
-            detectionRect.X = (int)(Position.X - detectionDistance / 2.0f);
-            detectionRect.Y = (int)(Position.Y - detectionDistance / 2.0f);
-            detectionRect.Width = detectionRect.Height = (int)detectionDistance;
+            detectionRect.X = (int)(Position.X - detectionDistance);
+            detectionRect.Y = (int)(Position.Y - detectionDistance);
+            detectionRect.Width = detectionRect.Height = (int)(detectionDistance * 2.0f);
             Utilities.DrawRectangle (spriteBatch, detectionRect, Color.SlateGray, 2);
             base.Draw(gameTime, spriteBatch);
         }
