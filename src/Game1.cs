@@ -144,16 +144,13 @@ namespace PickupTheCrew
 			spriteBatch.Draw(textures["background"], new Rectangle(0, 0, textures["background"].Width, textures["background"].Height), Color.White);
 
 			// Draw Sprites
-			Sprite sprite;
 			foreach (var shark in SharkObjects)
 			{
-				sprite = shark;
-				sprite.Draw(gameTime, spriteBatch);
+				shark.Draw(gameTime, spriteBatch);
 			}
 			foreach (var member in CrewMemberObjects)
 			{
-				sprite = member;
-				sprite.Draw(gameTime, spriteBatch);
+				member.Draw(gameTime, spriteBatch);
 			}
             PlayerObject.Draw(gameTime, spriteBatch);
 
@@ -212,16 +209,13 @@ namespace PickupTheCrew
 			destination.Write("State:{0}|SharkCount:{1}|Level:{2}|", State.ToString(), SharkCount, Level);
 			destination.WriteLine("Score:{0}|HighScore:{1}", Score, HighScore);
 
-			Sprite sprite;
 			foreach (var shark in SharkObjects)
 			{
-				sprite = shark;
-				sprite.Save(destination);
+				shark.Save(destination);
 			}
 			foreach (var member in CrewMemberObjects)
 			{
-				sprite = member;
-				sprite.Save(destination);
+				member.Save(destination);
 			}
 			PlayerObject.Save(destination);
 
@@ -423,16 +417,13 @@ namespace PickupTheCrew
 
 		public static void UpdateStatePlaying(PickupTheCrew game, GameTime gameTime, KeyboardState keyboard) {
 			// Update Objects
-			Sprite sprite;
 			foreach (var shark in game.SharkObjects)
 			{
-				sprite = shark;
-				sprite.Update(gameTime, game);
+				shark.Update(gameTime, game);
 			}
 			foreach (var member in game.CrewMemberObjects)
 			{
-				sprite = member;
-				sprite.Update(gameTime, game);
+				member.Update(gameTime, game);
 			}
 
 			game.PlayerObject.Update(gameTime, game);
