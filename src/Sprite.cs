@@ -103,9 +103,9 @@ namespace PickupTheCrew
 
 			var textureName = attributes["textureName"];
 			System.Diagnostics.Debug.WriteLine("textureName: " + textureName);
-			foreach (var type in PickupTheCrew.textures.Keys)
+			foreach (var name in PickupTheCrew.textures.Keys)
 			{
-				System.Diagnostics.Debug.WriteLine("texture name: " + type);
+				System.Diagnostics.Debug.WriteLine("texture name: " + name);
 			}
 			Texture = PickupTheCrew.textures[textureName];
 			// float.Parse uses the current culture, matching how Save formatted the values on the
