@@ -10,12 +10,12 @@ namespace PickupTheCrew
      * All Sprites have the ability to have their position our size modified,
      * are kept within the bounds of the game area, and can be rendered.
 	 */
+    /// <summary>
+    /// Base for every on-screen entity; Update clamps position so the whole Size rectangle
+    /// stays inside the viewport.
+    /// </summary>
     public class Sprite
     {
-		/// <summary>
-		/// Base for every on-screen entity; Update clamps position so the whole Size rectangle
-		/// stays inside the viewport.
-		/// </summary>
 		public Texture2D Texture;
 		public Vector2 TextureOrigin;
 
