@@ -88,7 +88,7 @@ namespace PickupTheCrew
         {
             // Reads the line Save wrote right after the base data, so the two must keep the same
             // order.
-            Dictionary<string, string> entries = Utilities.DecodeSaveString((source.ReadLine()));
+            Dictionary<string, string> entries = Utilities.DecodeSaveString(source.ReadLine());
             Shark.MovementSpeed = float.Parse (entries["movementSpeed"]);
             detectionDistance = float.Parse (entries["detectionDistance"]);
         }
